@@ -9,7 +9,6 @@ using System.Drawing.Drawing2D;
 using System.Drawing;
 using System.IO;
 using Lanviro;
-using Util3D;
 
 namespace Lanviro.BRANOVEL
 {

@@ -7,10 +7,8 @@ using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using Lanviro;
-using Lanviro.PTB.BINGO;
 using Bitmap = System.Drawing.Bitmap;
 using Graphics = System.Drawing.Graphics;
-using Util = Lanviro.PTB.CS.Util;
 
 /// <summary>
 /// Globe view. Its camera and two lights are kept as fields so the Setup methods and Ctrl3D can
@@ -139,7 +137,7 @@ public class GlobeContent : UserControl, ControllableModel3D {
 		}
 	}
 
-	private Geometry3D Generate3DMesh() {
+	protected virtual Geometry3D Generate3DMesh() {
 		Globe3D globe3d = new Globe3D();
 
 		return globe3d.Mesh3DGeometry;

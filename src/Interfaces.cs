@@ -68,4 +68,14 @@ namespace Lanviro.BRANOVEL
         Solid,
         Wireframe
     }
+
+    /// <summary>
+    /// Built-in 3D model shown by Controller3D
+    /// </summary>
+    public enum Model3DTypes
+    {
+        Cube,
+        MailBox,
+        Globe
+    }
 }

@@ -10,7 +10,6 @@ using System.Windows.Media.Media3D;
 using System.Reflection;
 using System.IO;
 using Lanviro;
-using Lanviro.PTB.BINGO;
 using System.Windows.Media.Imaging;
 using Bitmap = System.Drawing.Bitmap;
 
