@@ -103,10 +103,10 @@ public class SplashContent : UserControl
         ImageSource customSplashImageSource = GetCustomSplashScreen();
         // Without customsplash.png, the front face shows the default coin image.
         if (customSplashImageSource == null) {
-            customSplashImageSource = new BitmapImage(new Uri(@"E:\Lanviro\WPF_EXP\BRANOVEL\PTB3DWIN\PTB3DWIN\Resources\splash_coin_front.png"));
+            customSplashImageSource = new BitmapImage(new Uri("pack://application:,,,/PTB3DWIN;component/Resources/splash_coin_front.png"));
         }
 
-				BitmapImage bitmapImage = new BitmapImage(new Uri(@"E:\Lanviro\WPF_EXP\BRANOVEL\PTB3DWIN\PTB3DWIN\Resources\splash_coin_front.png"));
+				BitmapImage bitmapImage = new BitmapImage(new Uri("pack://application:,,,/PTB3DWIN;component/Resources/splash_coin_front.png"));
 				// The back face is seen from behind, which mirrors its texture. Flipping the image
 				// first makes it read correctly once the coin has turned.
 				Transform flipTransform = new ScaleTransform(-1, 1);
