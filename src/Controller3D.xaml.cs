@@ -121,15 +121,6 @@ namespace Lanviro.BRANOVEL
       SetupControllers();
       ((ControllableModel3D)viewbox.Child).Bitmaps = bitmaps;
       ((ControllableModel3D)viewbox.Child).SetupViews(viewbox);
-      // Captions are translated only on this path, not when a model file is loaded.
-      ambientLightText.Text = LanviroSetup.Translate(ambientLightText.Text);
-      directionLightText.Text = LanviroSetup.Translate(directionLightText.Text);
-      cmdCreateNewLayer.Content = LanviroSetup.Translate(cmdCreateNewLayer.Content as string);
-      cmdCancel.Content = LanviroSetup.Translate(cmdCancel.Content as string);
-      TextureCheckbox.Content = LanviroSetup.Translate(TextureCheckbox.Content as string);
-      ReloadBt.Content = LanviroSetup.Translate(ReloadBt.Content as string);
-      lightGB.Header = LanviroSetup.Translate(lightGB.Header as string);
-      cameraGB.Header = LanviroSetup.Translate(cameraGB.Header as string);
     }
 
     /// <summary>
@@ -141,6 +132,14 @@ namespace Lanviro.BRANOVEL
       ((ControllableModel3D)viewbox.Child).Ctrl3D = this;
       instructionTextBox.Text += "\n\n" + LanviroSetup.Translate("Click left button and Drag the mouse to rotate the 3D object.");
       instructionTextBox.Text += "\n\n" + LanviroSetup.Translate("Click right button and Drag the mouse to zoom  the 3D object.");
+      ambientLightText.Text = LanviroSetup.Translate(ambientLightText.Text);
+      directionLightText.Text = LanviroSetup.Translate(directionLightText.Text);
+      cmdCreateNewLayer.Content = LanviroSetup.Translate(cmdCreateNewLayer.Content as string);
+      cmdCancel.Content = LanviroSetup.Translate(cmdCancel.Content as string);
+      TextureCheckbox.Content = LanviroSetup.Translate(TextureCheckbox.Content as string);
+      ReloadBt.Content = LanviroSetup.Translate(ReloadBt.Content as string);
+      lightGB.Header = LanviroSetup.Translate(lightGB.Header as string);
+      cameraGB.Header = LanviroSetup.Translate(cameraGB.Header as string);
 
       // Set before the handlers attach, so these defaults are not pushed to the model.
       camera_x.Value = -20;
