@@ -119,6 +119,14 @@ namespace Ab3d
             return RootModel3DGroup;
         }
 
+        /// <summary>
+        /// The mesh whose chunks are being read
+        /// </summary>
+        private MeshObject CurrentMesh
+        {
+            get { return meshes[meshes.Count - 1]; }
+        }
+
         private void AddModel(MeshObject mesh, List<int> faces, Material material)
         {
             MeshGeometry3D geometry = new MeshGeometry3D();
@@ -165,14 +173,14 @@ namespace Ab3d
                         break;
                     case 0x4110: // vertices
                         for (int count = reader.ReadUInt16(); count > 0; count--)
-                            meshes[meshes.Count - 1].Positions.Add(ReadPoint(reader));
+                            CurrentMesh.Positions.Add(ReadPoint(reader));
                         break;
                     case 0x4120: // faces, then their material lists
                         for (int count = reader.ReadUInt16(); count > 0; count--)
                         {
-                            meshes[meshes.Count - 1].Faces.Add(reader.ReadUInt16());
-                            meshes[meshes.Count - 1].Faces.Add(reader.ReadUInt16());
-                            meshes[meshes.Count - 1].Faces.Add(reader.ReadUInt16());
+                            CurrentMesh.Faces.Add(reader.ReadUInt16());
+                            CurrentMesh.Faces.Add(reader.ReadUInt16());
+                            CurrentMesh.Faces.Add(reader.ReadUInt16());
                             reader.ReadUInt16(); // edge flags
                         }
                         ReadChunks(reader, chunkEnd);
@@ -182,11 +190,11 @@ namespace Ab3d
                         List<int> faces = new List<int>();
                         for (int count = reader.ReadUInt16(); count > 0; count--)
                             faces.Add(reader.ReadUInt16());
-                        meshes[meshes.Count - 1].FaceMaterials.Add(new KeyValuePair<string, List<int>>(name, faces));
+                        CurrentMesh.FaceMaterials.Add(new KeyValuePair<string, List<int>>(name, faces));
                         break;
                     case 0x4140: // texture coordinates; 3DS counts v upwards, WPF downwards
                         for (int count = reader.ReadUInt16(); count > 0; count--)
-                            meshes[meshes.Count - 1].TextureCoordinates.Add(new Point(reader.ReadSingle(), 1 - reader.ReadSingle()));
+                            CurrentMesh.TextureCoordinates.Add(new Point(reader.ReadSingle(), 1 - reader.ReadSingle()));
                         break;
                     case 0xAFFF: // material
                         materialName = "";
