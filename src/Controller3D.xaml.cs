@@ -247,9 +247,9 @@ namespace Lanviro.BRANOVEL
         // The PNG round trip turns the WPF bitmap into a System.Drawing Bitmap.
         p.Save(mm);
 
-        ResultBitmap = new Bitmap(mm);
+        // A Bitmap reads its stream for as long as it lives, so it gets a copy that outlives mm.
+        ResultBitmap = new Bitmap(new MemoryStream(mm.ToArray()));
 
-        // Listeners run inside the using block, before the stream is disposed.
         if (outputListerns != null)
           outputListerns(this, null);
       }
