@@ -3,6 +3,7 @@ namespace Lanviro.BRANOVEL
     using System;
     using System.Collections.Generic;
     using System.IO;
+    using System.Linq;
     using System.Windows;
     using System.Windows.Markup;
     using System.Windows.Controls;
@@ -80,6 +81,9 @@ namespace Lanviro.BRANOVEL
         public void SetupViews(Viewbox viewBox)
         {
             topView = new Viewport3D();
+            allMaterials.Clear();
+            imageBrushMaterials.Clear();
+            imageBrushes.Clear();
 
             Generate3DModelGroup(xaml3dModelFile, viewBox);
             decor.Content = topView;
@@ -229,7 +233,9 @@ namespace Lanviro.BRANOVEL
                             if (per != null) camera = per.Clone() as PerspectiveCamera;
                         }
 
-                        if (per != null)
+                        if (per != null && myReader3ds.Cameras.Count > 0)
+                            myReader3ds.TargetViewport.Camera = camera;
+                        else if (per != null)
                             InitializeCamera(myReader3ds.TargetViewport);
                     }
 
@@ -255,7 +261,7 @@ namespace Lanviro.BRANOVEL
 
                                 GeometryModel3D gmd = ((GeometryModel3D)object3D);
 
-                                allMaterials.Add(gmd.Material);
+                                allMaterials.Add(gmd.Material as DiffuseMaterial);
                                 DiffuseMaterial diElement = gmd.Material as DiffuseMaterial;
                                 if (diElement != null && diElement.Brush is ImageBrush)
                                 {
@@ -265,11 +271,11 @@ namespace Lanviro.BRANOVEL
                             }
                             else if (object3D is Model3DGroup)
                             {
-                                foreach (GeometryModel3D gmd in ((Model3DGroup)object3D).Children)
+                                foreach (GeometryModel3D gmd in ((Model3DGroup)object3D).Children.OfType<GeometryModel3D>())
                                 {
                                     if (gmd != null)
                                     {
-                                        allMaterials.Add(gmd.Material);
+                                        allMaterials.Add(gmd.Material as DiffuseMaterial);
                                         DiffuseMaterial diElement = gmd.Material as DiffuseMaterial;
                                         if (diElement != null && diElement.Brush is ImageBrush)
                                         {
