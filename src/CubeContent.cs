@@ -123,19 +123,19 @@ namespace Lanviro.BRANOVEL
             if (Bitmaps.Count == 0)
             {
                 Bitmap bmp = new Bitmap(400, 400);
-                Graphics.FromImage(bmp).Clear(System.Drawing.Color.Beige);
+                using (Graphics g = Graphics.FromImage(bmp)) g.Clear(System.Drawing.Color.Beige);
                 Bitmaps.Add(bmp);
 
                 bmp = new Bitmap(400, 400);
-                Graphics.FromImage(bmp).Clear(System.Drawing.Color.Red);
+                using (Graphics g = Graphics.FromImage(bmp)) g.Clear(System.Drawing.Color.Red);
                 Bitmaps.Add(bmp);
 
                 bmp = new Bitmap(400, 400);
-                Graphics.FromImage(bmp).Clear(System.Drawing.Color.Blue);
+                using (Graphics g = Graphics.FromImage(bmp)) g.Clear(System.Drawing.Color.Blue);
                 Bitmaps.Add(bmp);
 
                 bmp = new Bitmap(400, 400);
-                Graphics.FromImage(bmp).Clear(System.Drawing.Color.Orange);
+                using (Graphics g = Graphics.FromImage(bmp)) g.Clear(System.Drawing.Color.Orange);
                 Bitmaps.Add(bmp);
             }
             foreach (Bitmap bmp in Bitmaps)   // create 6 sides, each side is a piece of image

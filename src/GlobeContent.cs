@@ -105,7 +105,7 @@ public class GlobeContent : UserControl, ControllableModel3D {
 		// An empty list gets a plain 400x400 bitmap, so the globe always has a texture.
 		if (Bitmaps.Count == 0) {
 			Bitmap b = new Bitmap(400, 400);
-			Graphics.FromImage(b).Clear(System.Drawing.Color.Beige);
+			using (Graphics g = Graphics.FromImage(b)) g.Clear(System.Drawing.Color.Beige);
 			Bitmaps.Add(b);
 		}
 		foreach (Bitmap iter in Bitmaps) {
