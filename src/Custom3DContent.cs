@@ -261,8 +261,8 @@ namespace Lanviro.BRANOVEL
 
                                 GeometryModel3D gmd = ((GeometryModel3D)object3D);
 
-                                allMaterials.Add(gmd.Material as DiffuseMaterial);
                                 DiffuseMaterial diElement = gmd.Material as DiffuseMaterial;
+                                allMaterials.Add(diElement);
                                 if (diElement != null && diElement.Brush is ImageBrush)
                                 {
                                     imageBrushMaterials.Add(diElement);
@@ -275,8 +275,8 @@ namespace Lanviro.BRANOVEL
                                 {
                                     if (gmd != null)
                                     {
-                                        allMaterials.Add(gmd.Material as DiffuseMaterial);
                                         DiffuseMaterial diElement = gmd.Material as DiffuseMaterial;
+                                        allMaterials.Add(diElement);
                                         if (diElement != null && diElement.Brush is ImageBrush)
                                         {
                                             imageBrushMaterials.Add(diElement);
