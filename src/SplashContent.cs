@@ -155,15 +155,15 @@ public class SplashContent : UserControl
             Double licenseeAndYearLeftStart = middle - (combinedWidthOfLicenseeWithYear / 2);
             Double feature1AndFeature2LeftStart = middle - (combinedWidthOfFeature1WithFeature2 / 2);
 
-            Double licenseeTextOffset = textRow2FromTop + blockHeight + featureText1.Height / 4;
+            Double featureTextOffset = textRow2FromTop + blockHeight + featureText1.Height / 4;
 
             drawingContext.DrawText(licenseeText, new Point(licenseeAndYearLeftStart, 0));
             // The second run starts at the first run's width, so both read as one line in two
             // colours.
             drawingContext.DrawText(yearText, new Point(licenseeAndYearLeftStart + licenseeText.Width, 0));
             drawingContext.DrawRectangle(Brushes.Black, null, new Rect(0, textRow2FromTop, bottomWidth, blockHeight));
-            drawingContext.DrawText(featureText1, new Point(feature1AndFeature2LeftStart, licenseeTextOffset));
-            drawingContext.DrawText(featureText2, new Point(feature1AndFeature2LeftStart + featureText1.Width, licenseeTextOffset));
+            drawingContext.DrawText(featureText1, new Point(feature1AndFeature2LeftStart, featureTextOffset));
+            drawingContext.DrawText(featureText2, new Point(feature1AndFeature2LeftStart + featureText1.Width, featureTextOffset));
         }
         textImageSource.Drawing = drawingVisual.Drawing;
         GeometryModel3D bottomModel = CreateModel(textImageSource, null);
@@ -183,8 +183,7 @@ public class SplashContent : UserControl
         Double z_offset_absolute = Math.Abs(z_offset);
         Double viewHeight = Math.Sqrt(Math.Pow(x_offset_right, 2) + Math.Pow(x_offset_left, 2));
         Double fovInRadians = DegreesToRadians(90 - fieldOfView / 2);
-        Double fovSideAngle = viewHeight;
-        Double oppositeSide = Math.Tan(fovInRadians) * fovSideAngle;
+        Double oppositeSide = Math.Tan(fovInRadians) * viewHeight;
         return (oppositeSide - z_offset_absolute); // allows for z_offset of models
     }
 
@@ -313,13 +312,11 @@ public class SplashContent : UserControl
 			// The ellipse is 267 across, matching the middle column. The 20-wide pen straddles the
 			// edge, so the drawing's bounds grow to 287 on each side and the height-to-width ratio
 			// stays 1.
-			GeometryDrawing geoDrawing = new GeometryDrawing(ConvertToBrush(innerImage), new System.Windows.Media.Pen(Brushes.Red, 20), new EllipseGeometry(new Rect(new Size(267, 267))));
-            return geoDrawing;
+			return new GeometryDrawing(ConvertToBrush(innerImage), new System.Windows.Media.Pen(Brushes.Red, 20), new EllipseGeometry(new Rect(new Size(min_splash_width, min_splash_height))));
     }
 
     private Brush ConvertToBrush(ImageSource imageSource) {
-        ImageBrush imageBrush = new ImageBrush(imageSource);
-        return imageBrush;
+        return new ImageBrush(imageSource);
     }
 }
 }
