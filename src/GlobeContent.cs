@@ -58,14 +58,10 @@ public class GlobeContent : UserControl, ControllableModel3D {
 		topGroup.Children.Add(ambLight);
 
 		InitializeTopViewModel(topGroup);
-		ModelVisual3D light = new ModelVisual3D();
-		light.Content = topGroup;
+		ModelVisual3D topModel = new ModelVisual3D();
+		topModel.Content = topGroup;
 
-		var t = new Transform3DGroup();
-		var translate = new TranslateTransform3D(3.4, 2.9, 5.5);
-		t.Children.Add(translate);
-
-		topView.Children.Add(light);
+		topView.Children.Add(topModel);
 		decor.Content = topView;
 
 		// Bitmaps[0] is always present here because InitializeTopViewModel, called above, adds a
@@ -93,10 +89,10 @@ public class GlobeContent : UserControl, ControllableModel3D {
 		topGroup.Children.Add(dirLight);
 
 		InitializeTopViewModel(topGroup);
-		ModelVisual3D light = new ModelVisual3D();
-		light.Content = topGroup;
+		ModelVisual3D topModel = new ModelVisual3D();
+		topModel.Content = topGroup;
 
-		topView.Children.Add(light);
+		topView.Children.Add(topModel);
 	}
 
 	private void InitializeTopViewModel(Model3DGroup topGroup) {
@@ -108,7 +104,7 @@ public class GlobeContent : UserControl, ControllableModel3D {
 			using (Graphics g = Graphics.FromImage(b)) g.Clear(System.Drawing.Color.Beige);
 			Bitmaps.Add(b);
 		}
-		foreach (Bitmap iter in Bitmaps) {
+		foreach (Bitmap bitmap in Bitmaps) {
 			++ct;
 			// Only the first bitmap becomes a model; the rest are ignored.
 			if (ct > 1)
@@ -117,7 +113,7 @@ public class GlobeContent : UserControl, ControllableModel3D {
 			GeometryModel3D model = new GeometryModel3D();
 			DiffuseMaterial material = new DiffuseMaterial();
 			ImageBrush localImageBrush = new ImageBrush();
-			localImageBrush.ImageSource = Util3D.UseBitmapForWPF(iter);
+			localImageBrush.ImageSource = Util3D.UseBitmapForWPF(bitmap);
 			material.Brush = localImageBrush;
 			model.Material = material;
 			// Without a BackMaterial, WPF does not draw back-facing triangles.
@@ -127,13 +123,13 @@ public class GlobeContent : UserControl, ControllableModel3D {
 			topGroup.Children.Add(model);
 		}
 		{
-			ScaleTransform3D scaleMonitor = new ScaleTransform3D();
+			ScaleTransform3D scaleTransform = new ScaleTransform3D();
 			// Uniform factor for the whole group: a point at (1,0,0) ends up at (8,0,0).
 			double ratio = 8.0;
-			scaleMonitor.ScaleX = ratio;
-			scaleMonitor.ScaleY = ratio;
-			scaleMonitor.ScaleZ = ratio;
-			topGroup.Transform = scaleMonitor;
+			scaleTransform.ScaleX = ratio;
+			scaleTransform.ScaleY = ratio;
+			scaleTransform.ScaleZ = ratio;
+			topGroup.Transform = scaleTransform;
 		}
 	}
 
