@@ -137,7 +137,7 @@ namespace Lanviro.BRANOVEL
                         Bitmap bmp;
                         if (bitmaps.Count <= count) bmp = bitmaps[0];
                         else bmp = bitmaps[count];
-                        mtl.Brush = (ImageBrush)imageBrushes[count].Clone();
+                        mtl.Brush = imageBrushes[count].Clone();
                         ((ImageBrush)mtl.Brush).ImageSource = Util3D.UseBitmapForWPF(bmp);
                         count++;
                     }
@@ -225,12 +225,12 @@ namespace Lanviro.BRANOVEL
                         if (myReader3ds.Cameras.Count > 0)
                         {
                             per = myReader3ds.Cameras[0] as PerspectiveCamera;
-                            if (per != null) camera = per.Clone() as PerspectiveCamera;
+                            if (per != null) camera = per.Clone();
                         }
                         else
                         {
                             per = myReader3ds.TargetViewport.Camera as PerspectiveCamera;
-                            if (per != null) camera = per.Clone() as PerspectiveCamera;
+                            if (per != null) camera = per.Clone();
                         }
 
                         if (per != null && myReader3ds.Cameras.Count > 0)
@@ -329,7 +329,7 @@ namespace Lanviro.BRANOVEL
                     if (theGeometry != null && (theGeometry.TextureCoordinates == null || theGeometry.TextureCoordinates.Count == 0))
                     {
                         
-                        theGeometry.TextureCoordinates = new SphericalTextureCoordinateGenerator().Convert(theGeometry, this.camera.LookDirection) as PointCollection;
+                        theGeometry.TextureCoordinates = new SphericalTextureCoordinateGenerator().Convert(theGeometry, this.camera.LookDirection);
                     }
                 }
             }
