@@ -240,12 +240,12 @@ namespace Lanviro.BRANOVEL
       {
         // At 96 dpi one pixel equals one device-independent unit, so a 400x400 view gives a
         // 400x400 image; fractional sizes are truncated.
-        System.Windows.Media.Imaging.RenderTargetBitmap bmp1 = new System.Windows.Media.Imaging.RenderTargetBitmap((int)((System.Windows.Controls.UserControl)viewbox.Child).ActualWidth, (int)((System.Windows.Controls.UserControl)viewbox.Child).ActualHeight, 96, 96, System.Windows.Media.PixelFormats.Pbgra32);
-        bmp1.Render(viewbox.Child);
-        System.Windows.Media.Imaging.PngBitmapEncoder p = new System.Windows.Media.Imaging.PngBitmapEncoder();
-        p.Frames.Add(System.Windows.Media.Imaging.BitmapFrame.Create(bmp1));
+        System.Windows.Media.Imaging.RenderTargetBitmap viewBitmap = new System.Windows.Media.Imaging.RenderTargetBitmap((int)((System.Windows.Controls.UserControl)viewbox.Child).ActualWidth, (int)((System.Windows.Controls.UserControl)viewbox.Child).ActualHeight, 96, 96, System.Windows.Media.PixelFormats.Pbgra32);
+        viewBitmap.Render(viewbox.Child);
+        System.Windows.Media.Imaging.PngBitmapEncoder encoder = new System.Windows.Media.Imaging.PngBitmapEncoder();
+        encoder.Frames.Add(System.Windows.Media.Imaging.BitmapFrame.Create(viewBitmap));
         // The PNG round trip turns the WPF bitmap into a System.Drawing Bitmap.
-        p.Save(mm);
+        encoder.Save(mm);
 
         // A Bitmap reads its stream for as long as it lives, so it gets a copy that outlives mm.
         ResultBitmap = new Bitmap(new MemoryStream(mm.ToArray()));
@@ -258,9 +258,9 @@ namespace Lanviro.BRANOVEL
     private void AmbientLightColorChange(object sender, System.Windows.Input.MouseButtonEventArgs e)
     {
       ColorDialog d = new ColorDialog();
-      Color colorText = ((System.Windows.Media.SolidColorBrush)ambientLightColor.Fill).Color;
+      Color color = ((System.Windows.Media.SolidColorBrush)ambientLightColor.Fill).Color;
       // Alpha is carried across both colour conversions.
-      d.Color = System.Drawing.Color.FromArgb(colorText.A, colorText.R, colorText.G, colorText.B);
+      d.Color = System.Drawing.Color.FromArgb(color.A, color.R, color.G, color.B);
       if (LanviroSetup.CustomColors != null)
         d.CustomColors = LanviroSetup.CustomColors;
       if (d.ShowDialog() == System.Windows.Forms.DialogResult.OK)
@@ -276,8 +276,8 @@ namespace Lanviro.BRANOVEL
     private void DirectionLightColorChange(object sender, System.Windows.Input.MouseButtonEventArgs e)
     {
       ColorDialog d = new ColorDialog();
-      Color colorText = ((System.Windows.Media.SolidColorBrush)directionLightColor.Fill).Color;
-      d.Color = System.Drawing.Color.FromArgb(colorText.A, colorText.R, colorText.G, colorText.B);
+      Color color = ((System.Windows.Media.SolidColorBrush)directionLightColor.Fill).Color;
+      d.Color = System.Drawing.Color.FromArgb(color.A, color.R, color.G, color.B);
       if (LanviroSetup.CustomColors != null)
         d.CustomColors = LanviroSetup.CustomColors;
 
