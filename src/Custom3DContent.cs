@@ -178,22 +178,22 @@ namespace Lanviro.BRANOVEL
                     
                     myReader3ds.ReadFile(modelXaml, topView);
 
-                    foreach (Material gmd in myReader3ds.Materials.Values)
+                    foreach (Material material in myReader3ds.Materials.Values)
                     {
                         
-                        if (gmd is DiffuseMaterial)
+                        if (material is DiffuseMaterial)
                         {
-                            allMaterials.Add(gmd);
-                            DiffuseMaterial diElement = gmd as DiffuseMaterial;
+                            allMaterials.Add(material);
+                            DiffuseMaterial diElement = material as DiffuseMaterial;
                             if (diElement != null && diElement.Brush is ImageBrush)
                             {
                                 imageBrushMaterials.Add(diElement);
                                 imageBrushes.Add(diElement.Brush as ImageBrush);
                             }
                         }
-                        else if (gmd is MaterialGroup)
+                        else if (material is MaterialGroup)
                         {
-                            MaterialGroup mtlGroup = gmd as MaterialGroup;
+                            MaterialGroup mtlGroup = material as MaterialGroup;
                             foreach (Material mtl in mtlGroup.Children)
                             {
                                 if (mtl is DiffuseMaterial)
